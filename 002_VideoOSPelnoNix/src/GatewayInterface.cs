@@ -13,6 +13,36 @@ namespace VideoOS.PelnoNix {
             this.m_pGatewayHandle = null;
         }
 
+        /// <summary>
+        /// Any earlier connection is closed first; the handle is freed again when the connect
+        /// fails, so only a connected interface holds one.
+        /// </summary>
+        public unsafe bool Connect(string host, uint port, string user, string password, string logFolder)
+        {
+            this.DisconnectIfConnected();
+            this.m_pGatewayHandle = (int*)Module1.@new(4u);
+            *this.m_pGatewayHandle = Module1.VIGateway_Create(logFolder);
+            this.m_Connected = Module1.VIGateway_Connect(*this.m_pGatewayHandle, host, port, user, password);
+            if (!this.m_Connected)
+            {
+                this.Disconnect();
+            }
+            return this.m_Connected;
+        }
+
+        /// <summary>
+        /// Returns the VI_DBAction_Result document for the agent, or null when not connected or
+        /// the server has none.
+        /// </summary>
+        public unsafe string DBQuery_ConfigurationInfo(int agent)
+        {
+            if (!this.m_Connected)
+            {
+                return null;
+            }
+            return Module1.VIGateway_DBQuery_ConfigurationInfo(*this.m_pGatewayHandle, agent);
+        }
+
         private unsafe void DisconnectIfConnected()
         {
             if (this.m_Connected)

@@ -19,6 +19,11 @@ namespace ZalnoLor.Configuration
             get { return Resources.TestTransactConnection; }
         }
 
+        protected virtual string FailedMessage
+        {
+            get { return Resources.TestTransactConnectionFailed; }
+        }
+
         public TestTransactConnection(DataStorage.ConnectionInfo connectionInfo, TestDirector testDirector)
             : base(connectionInfo, testDirector)
         {
@@ -35,6 +40,10 @@ namespace ZalnoLor.Configuration
 
             if (_client != null)
                 _client.Close();
+        }
+
+        protected virtual void OnClientConnected(TcpClient client)
+        {
         }
 
         protected override TestStatus DoExecuteTest(TestStatus resultFromPrevious)
@@ -56,6 +65,7 @@ namespace ZalnoLor.Configuration
                     _client = _listener.AcceptTcpClient();
                     clientConnected = true;
                     // Only the connection is checked; no data is read from the client.
+                    OnClientConnected(_client);
                     _client.Close();
                     break;
                 }
@@ -66,7 +76,7 @@ namespace ZalnoLor.Configuration
             {
                 result = TestStatus.Failed;
                 // The resource string takes the port as argument 0.
-                _errorDescription = String.Format(Resources.TestTransactConnectionFailed, port);
+                _errorDescription = String.Format(FailedMessage, port);
             }
 
             _listener.Stop();

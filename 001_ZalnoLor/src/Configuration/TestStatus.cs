@@ -1,0 +1,9 @@
+namespace ZalnoLor.Configuration
+{
+    public enum TestStatus
+    {
+        Succeeded,
+        Failed,
+        Skipped
+    }
+}

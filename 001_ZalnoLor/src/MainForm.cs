@@ -104,7 +104,7 @@ namespace ZalnoLor
             _serverAuthentication.SelectedIndex = 0;
             _serverList.SelectedIndexChanged += delegate { ShowServerDetails(); };
             _connectionServer.SelectedIndexChanged += delegate { ShowServerChoices(); };
-            _testList.Columns.Add(Resources.Test, 400);
+            _testList.Columns.Add(Resources.Test, 280);
             _testList.Columns.Add(Resources.Status, 150);
             _testButton = NewButton(Resources.Test, delegate { RunTests(); });
 

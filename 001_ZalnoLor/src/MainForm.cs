@@ -305,14 +305,14 @@ namespace ZalnoLor
         }
 
         /// <summary>
-        /// Shows the selected server's cameras and reads its transaction sources again, showing why
-        /// when they can't be read.
+        /// Shows the selected server's cameras and transaction sources; when it has none, they are
+        /// read again to show why.
         /// </summary>
         private void ShowServerDetails()
         {
             DataStorage.ServerInfo serverInfo = _serverList.SelectedItem as DataStorage.ServerInfo;
             _transactSourceError.Text = "";
-            if (serverInfo != null)
+            if (serverInfo != null && serverInfo.TransactSources.Count == 0)
             {
                 try
                 {

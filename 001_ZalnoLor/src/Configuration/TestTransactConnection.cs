@@ -64,8 +64,8 @@ namespace ZalnoLor.Configuration
                 {
                     _client = _listener.AcceptTcpClient();
                     clientConnected = true;
-                    // Only the connection is checked; no data is read from the client.
                     OnClientConnected(_client);
+                    // Only the connection is checked; no data is read from the client.
                     _client.Close();
                     break;
                 }

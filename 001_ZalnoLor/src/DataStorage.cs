@@ -139,7 +139,7 @@ namespace ZalnoLor
         /// </summary>
         public ServerInfo AddServer(string server, string user, string password, AuthenticationType authentication)
         {
-            if (FindServer(server) == null)
+            if (FindServer(server.Trim()) == null)
             {
                 Updated = true;
                 ServerInfo serverInfo = new ServerInfo(server, user, password, authentication);
@@ -583,17 +583,23 @@ namespace ZalnoLor
                     string logFolder = Path.Combine(ConfToolGlobals.ConfigurationPath, "Logs");
                     if (gi.Connect(host, uint.Parse(Port), User, Password, logFolder))
                     {
-                        string res_ci = gi.DBQuery_ConfigurationInfo(1);
-                        if (res_ci != null)
+                        try
                         {
-                            XmlSerializer xs_ci = new XmlSerializer(typeof(VI_DBAction_Result));
-                            MemoryStream mem_ci = new MemoryStream(Encoding.UTF8.GetBytes(res_ci));
-                            VI_DBAction_Result res = (VI_DBAction_Result)xs_ci.Deserialize(mem_ci);
-                            // Throws InvalidCastException when the result item is of some other
-                            // type.
-                            config = (VI_DBAction_ResultVI_Agent_Configuration)res.Item;
+                            string res_ci = gi.DBQuery_ConfigurationInfo(1);
+                            if (res_ci != null)
+                            {
+                                XmlSerializer xs_ci = new XmlSerializer(typeof(VI_DBAction_Result));
+                                MemoryStream mem_ci = new MemoryStream(Encoding.UTF8.GetBytes(res_ci));
+                                VI_DBAction_Result res = (VI_DBAction_Result)xs_ci.Deserialize(mem_ci);
+                                // Throws InvalidCastException when the result item is of some other
+                                // type.
+                                config = (VI_DBAction_ResultVI_Agent_Configuration)res.Item;
+                            }
                         }
-                        gi.Disconnect();
+                        finally
+                        {
+                            gi.Disconnect();
+                        }
                     }
                     _reconnect = false;
                     _config = config;
@@ -808,26 +814,27 @@ namespace ZalnoLor
             {
                 get
                 {
-                    if (_cameraInfos == null)
+                    List<CameraInfo> cameraInfos = _cameraInfos;
+                    if (cameraInfos == null)
                     {
-                        _cameraInfos = new List<CameraInfo>();
+                        _cameraInfos = cameraInfos = new List<CameraInfo>();
 
-                        lock (_cameraInfos)
+                        lock (cameraInfos)
                         {
                             if (IsConnected)
                             {
                                 foreach (VideoOS.Sdk.SystemInformation.Camera camera in _systemInfo.Cameras)
                                 {
-                                    _cameraInfos.Add(new CameraInfo(camera.Name, camera.Id, 0, 0));
+                                    cameraInfos.Add(new CameraInfo(camera.Name, camera.Id, 0, 0));
                                 }
                             }
                         }
 
-                        return _cameraInfos;
+                        return cameraInfos;
                     }
-                    lock (_cameraInfos)
+                    lock (cameraInfos)
                     {
-                        return _cameraInfos;
+                        return cameraInfos;
                     }
                 }
             }
@@ -838,7 +845,8 @@ namespace ZalnoLor
                 {
                     // Load failures are swallowed, so the caller gets an empty list, because
                     // UpdateTransactSources creates the list before it can throw.
-                    if (_transactSources == null)
+                    List<TransactSourceInfo> transactSources = _transactSources;
+                    if (transactSources == null)
                     {
                         try
                         {
@@ -850,9 +858,9 @@ namespace ZalnoLor
                         }
                         return _transactSources;
                     }
-                    lock (_transactSources)
+                    lock (transactSources)
                     {
-                        return _transactSources;
+                        return transactSources;
                     }
                 }
             }
@@ -953,15 +961,16 @@ namespace ZalnoLor
 
             public void UpdateTransactSources()
             {
-                if (_transactSources == null)
+                List<TransactSourceInfo> transactSources = _transactSources;
+                if (transactSources == null)
                 {
-                    _transactSources = new List<TransactSourceInfo>();
+                    _transactSources = transactSources = new List<TransactSourceInfo>();
                 }
-                lock (_transactSources)
+                lock (transactSources)
                 {
                     // Clearing before the connection check means a failure leaves the list empty
                     // instead of holding stale entries.
-                    _transactSources.Clear();
+                    transactSources.Clear();
                     if (!IsConnected)
                     {
                         throw new TransactSourceException(ZalnoLor.Configuration.Properties.Resources.ServerConnectionFailed);
@@ -1004,7 +1013,7 @@ namespace ZalnoLor
                                                 break;
                                             }
                                         }
-                                        _transactSources.Add(new TransactSourceInfo(source.Name, source.Id.ToString(), port));
+                                        transactSources.Add(new TransactSourceInfo(source.Name, source.Id.ToString(), port));
                                     }
                                 }
                             }

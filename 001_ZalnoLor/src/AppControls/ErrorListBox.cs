@@ -71,16 +71,19 @@ namespace ZalnoLor.AppControls
 
                 // The icon is drawn at the row top, outside the filled text rectangle, so the
                 // highlight never covers it.
-                e.Graphics.DrawImage(ZalnoLor.Configuration.Properties.Resources.Error_Round_Red_16_n_p, new Point(2, r2.Y));
+                using (Image icon = ZalnoLor.Configuration.Properties.Resources.Error_Round_Red_16_n_p)
+                {
+                    e.Graphics.DrawImage(icon, new Point(2, r2.Y));
+                }
                 if ((e.State & DrawItemState.Focus) == 0)
                 {
-                    e.Graphics.FillRectangle(new SolidBrush(SystemColors.Window), r2);
-                    e.Graphics.DrawString(text, this.Font, new SolidBrush(SystemColors.WindowText), r2);
+                    e.Graphics.FillRectangle(SystemBrushes.Window, r2);
+                    e.Graphics.DrawString(text, this.Font, SystemBrushes.WindowText, r2);
                 }
                 else
                 {
-                    e.Graphics.FillRectangle(new SolidBrush(SystemColors.Highlight), r2);
-                    e.Graphics.DrawString(text, this.Font, new SolidBrush(SystemColors.HighlightText), r2);
+                    e.Graphics.FillRectangle(SystemBrushes.Highlight, r2);
+                    e.Graphics.DrawString(text, this.Font, SystemBrushes.HighlightText, r2);
                 }
             }
 

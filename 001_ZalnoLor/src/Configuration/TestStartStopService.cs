@@ -36,7 +36,7 @@ namespace ZalnoLor.Configuration
             {
                 // The constructor always yields an object or throws, so the null check never skips
                 // the block.
-                ServiceController service = new ServiceController(ConfToolGlobals.ServiceName);
+                using (ServiceController service = new ServiceController(ConfToolGlobals.ServiceName))
                 if (service != null)
                 {
                     // Start throws if the service is already running, which is reported as a
@@ -64,7 +64,8 @@ namespace ZalnoLor.Configuration
                         }
                     }
 
-                    // Skipped when an exception is thrown above, leaving the controller unclosed.
+                    // Skipped when an exception is thrown above; the using block closes the
+                    // controller then.
                     service.Close();
                 }
             }

@@ -20,7 +20,7 @@ namespace VideoOS.PelnoNix {
         public unsafe bool Connect(string host, uint port, string user, string password, string logFolder)
         {
             this.DisconnectIfConnected();
-            this.m_pGatewayHandle = (int*)Module1.@new(4u);
+            this.m_pGatewayHandle = (int*)Module1.@new(sizeof(int));
             *this.m_pGatewayHandle = Module1.VIGateway_Create(logFolder);
             this.m_Connected = Module1.VIGateway_Connect(*this.m_pGatewayHandle, host, port, user, password);
             if (!this.m_Connected)

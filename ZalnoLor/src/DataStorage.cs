@@ -373,8 +373,7 @@ namespace ZalnoLor
             // reading, empty means there is no password.
             if (serverInfo.Password != "")
             {
-                Crypto encPass = new Crypto();
-                encpass = encPass.Encrypt(serverInfo.Password, ConfToolGlobals.EncryptionKey);
+                encpass = new Crypto().Encrypt(serverInfo.Password, ConfToolGlobals.EncryptionKey);
             }
             else
             {
@@ -411,8 +410,7 @@ namespace ZalnoLor
             string encpass = "";
             if (pelnonixInfo.Password != "")
             {
-                Crypto encPass = new Crypto();
-                encpass = encPass.Encrypt(pelnonixInfo.Password, ConfToolGlobals.EncryptionKey);
+                encpass = new Crypto().Encrypt(pelnonixInfo.Password, ConfToolGlobals.EncryptionKey);
             }
             tw.WriteElementString("pelnonix_password", encpass);
         }
@@ -1052,8 +1050,7 @@ namespace ZalnoLor
                                 XmlNode connectionNode = pluginConfiguration.SelectSingleNode("transactplugin/connections/connection");
                                 if (connectionNode != null)
                                 {
-                                    string port = connectionNode.Attributes["port"].Value;
-                                    return port;
+                                    return connectionNode.Attributes["port"].Value;
                                 }
                             }
                         }
@@ -1078,8 +1075,7 @@ namespace ZalnoLor
                                 XmlNode xmlConnection = license.SelectSingleNode("pluginconfiguration/transactplugin/connections/connection");
                                 if (xmlConnection != null)
                                 {
-                                    string port = xmlConnection.Attributes["port"].Value;
-                                    return port;
+                                    return xmlConnection.Attributes["port"].Value;
                                 }
                             }
                         }
@@ -1094,8 +1090,7 @@ namespace ZalnoLor
                 byte[] inputData = System.Text.Encoding.UTF8.GetBytes(id);
                 byte[] hash = md5.ComputeHash(inputData);
                 md5.Clear();
-                string ret = Convert.ToBase64String(hash);
-                return ret;
+                return Convert.ToBase64String(hash);
             }
 
 

@@ -30,11 +30,11 @@ namespace ZalnoLor.Configuration
 
         public void RegisterTestCase(ConnectionTest testCase)
         {
-            ListViewItem item = new TestListItem(testCase.TestDescription);
+            TestListItem item = new TestListItem(testCase.TestDescription);
             _testList.Items.Add(item);
             // Indexer assignment lets a test registered twice replace its earlier row link instead
             // of throwing, though the row itself is added again.
-            _testMap[testCase] = (ITestObserver)item;
+            _testMap[testCase] = item;
         }
         
         public void TestStarted(ConnectionTest testCase)

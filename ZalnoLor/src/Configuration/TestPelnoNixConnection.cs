@@ -30,13 +30,9 @@ namespace ZalnoLor.Configuration
                 if (_connectionInfo.PelnoNixInfo == null)
                 {
                     _errorDescription = Properties.Resources.NoPelnoNixSystemSelected;
-                    result = TestStatus.Skipped;
-                    // Returning inside the try still goes through the single exit below, so the
-                    // Skipped status is not overwritten.
-                    return result;
+                    return TestStatus.Skipped;
                 }
 
-                DataStorage.GetInstance();
                 DataStorage.PelnoNixInfo pelnoNix = _connectionInfo.PelnoNixInfo;
                 if (pelnoNix != null)
                 {

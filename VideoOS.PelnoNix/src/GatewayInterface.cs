@@ -20,9 +20,9 @@ namespace VideoOS.PelnoNix {
         public unsafe bool Connect(string host, uint port, string user, string password, string logFolder)
         {
             this.DisconnectIfConnected();
-            this.m_pGatewayHandle = (int*)Module1.@new(sizeof(int));
-            *this.m_pGatewayHandle = Module1.VIGateway_Create(logFolder);
-            this.m_Connected = Module1.VIGateway_Connect(*this.m_pGatewayHandle, host, port, user, password);
+            this.m_pGatewayHandle = (int*)NativeMethods.@new(sizeof(int));
+            *this.m_pGatewayHandle = NativeMethods.VIGateway_Create(logFolder);
+            this.m_Connected = NativeMethods.VIGateway_Connect(*this.m_pGatewayHandle, host, port, user, password);
             if (!this.m_Connected)
             {
                 this.Disconnect();
@@ -40,7 +40,7 @@ namespace VideoOS.PelnoNix {
             {
                 return null;
             }
-            return Module1.VIGateway_DBQuery_ConfigurationInfo(*this.m_pGatewayHandle, agent);
+            return NativeMethods.VIGateway_DBQuery_ConfigurationInfo(*this.m_pGatewayHandle, agent);
         }
 
         private unsafe void DisconnectIfConnected()
@@ -52,8 +52,8 @@ namespace VideoOS.PelnoNix {
                 {
                     // Destroy must run before delete, because it reads the handle through the
                     // pointer.
-                    Module1.VIGateway_Destroy(*this.m_pGatewayHandle);
-                    Module1.delete(this.m_pGatewayHandle);
+                    NativeMethods.VIGateway_Destroy(*this.m_pGatewayHandle);
+                    NativeMethods.delete(this.m_pGatewayHandle);
                     // Nulling the pointer makes a repeat call a no-op instead of a double free.
                     this.m_pGatewayHandle = null;
                 }
@@ -67,8 +67,8 @@ namespace VideoOS.PelnoNix {
             this.m_Connected = false;
             if (this.m_pGatewayHandle != null)
             {
-                Module1.VIGateway_Destroy(*this.m_pGatewayHandle);
-                Module1.delete(this.m_pGatewayHandle);
+                NativeMethods.VIGateway_Destroy(*this.m_pGatewayHandle);
+                NativeMethods.delete(this.m_pGatewayHandle);
                 this.m_pGatewayHandle = null;
             }
         }

@@ -6,7 +6,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
-public static unsafe class Module1
+public static unsafe class NativeMethods
 {
     private static readonly Dictionary<int, TcpClient> _gateways = new Dictionary<int, TcpClient>();
     private static int _lastHandle;

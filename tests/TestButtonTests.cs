@@ -9,7 +9,7 @@ using ZalnoLor.Configuration.Properties;
 
 namespace Tests
 {
-    public class TestRunJobTests
+    public class TestButtonTests
     {
         private readonly DataStorage _storage = StandInServers.Start();
         private readonly TestListView _testList = new TestListView();

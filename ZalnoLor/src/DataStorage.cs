@@ -39,10 +39,10 @@ namespace ZalnoLor
             set { GetInstance().Updated = true; _AllowedConnections = value; }
         }
 
-        public string Analyticserverguid
+        public string AnalyticsServerGuid
         {
-            get { return _analyticserverguid; }
-            set { GetInstance().Updated = true; _analyticserverguid = value; }
+            get { return _analyticsServerGuid; }
+            set { GetInstance().Updated = true; _analyticsServerGuid = value; }
         }
 
         public bool Updated
@@ -73,7 +73,7 @@ namespace ZalnoLor
         private int _AllowedConnections;
         private string _clk = "";
         private string _slc = "";
-        private string _analyticserverguid;
+        private string _analyticsServerGuid;
         private bool _updated;
 
         static DataStorage _instance;
@@ -88,7 +88,7 @@ namespace ZalnoLor
 
         void Initialize()
         {
-            Analyticserverguid = "";
+            AnalyticsServerGuid = "";
             Updated = false;
         }
 
@@ -293,12 +293,12 @@ namespace ZalnoLor
                 textWriter.WriteStartElement("AnalyticsSettings");
 
                 // no empty analytics server guid - create one
-                if (Analyticserverguid == "")
+                if (AnalyticsServerGuid == "")
                 {
-                    Analyticserverguid = Guid.NewGuid().ToString();
+                    AnalyticsServerGuid = Guid.NewGuid().ToString();
                 }
 
-                textWriter.WriteElementString("analytics_server_guid", Analyticserverguid);
+                textWriter.WriteElementString("analytics_server_guid", AnalyticsServerGuid);
                 
                 textWriter.WriteStartElement("Servers");
                 foreach (ServerInfo host in _servers)
@@ -987,7 +987,7 @@ namespace ZalnoLor
                         TransactAdminWebServiceClient client = new TransactAdminWebServiceClient(binding, endpoint);
                         // The service takes an MD5 hash of its own id, Base64-encoded, which gives
                         // a 24-character string, as the token for every later call.
-                        string id = EncryptTransactID(client.GetId().ToString());
+                        string id = HashTransactID(client.GetId().ToString());
                         VideoOS.Transact.Webservice.WSTransactProvider[] providers = client.GetProviders(id);
                         foreach (VideoOS.Transact.Webservice.WSTransactProvider provider in providers)
                         {
@@ -1084,7 +1084,7 @@ namespace ZalnoLor
                 throw new TransactSourceException(ZalnoLor.Configuration.Properties.Resources.TestTransactionProviderNoPluginInfo);
             }
 
-            private string EncryptTransactID(string id)
+            private string HashTransactID(string id)
             {
                 System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
                 byte[] inputData = System.Text.Encoding.UTF8.GetBytes(id);

@@ -65,25 +65,25 @@ namespace ZalnoLor.AppControls
             if (e.Index > -1)
             {
                 string text = ((ListViewItem)this.Items[e.Index]).Text;
-                Rectangle r2 = e.Bounds;
-                r2.X += _iconWidth;
-                r2.Width = this.Width - _iconWidth;
+                Rectangle textBounds = e.Bounds;
+                textBounds.X += _iconWidth;
+                textBounds.Width = this.Width - _iconWidth;
 
                 // The icon is drawn at the row top, outside the filled text rectangle, so the
                 // highlight never covers it.
                 using (Image icon = ZalnoLor.Configuration.Properties.Resources.Error_Round_Red_16_n_p)
                 {
-                    e.Graphics.DrawImage(icon, new Point(2, r2.Y));
+                    e.Graphics.DrawImage(icon, new Point(2, textBounds.Y));
                 }
                 if ((e.State & DrawItemState.Focus) == 0)
                 {
-                    e.Graphics.FillRectangle(SystemBrushes.Window, r2);
-                    e.Graphics.DrawString(text, this.Font, SystemBrushes.WindowText, r2);
+                    e.Graphics.FillRectangle(SystemBrushes.Window, textBounds);
+                    e.Graphics.DrawString(text, this.Font, SystemBrushes.WindowText, textBounds);
                 }
                 else
                 {
-                    e.Graphics.FillRectangle(SystemBrushes.Highlight, r2);
-                    e.Graphics.DrawString(text, this.Font, SystemBrushes.HighlightText, r2);
+                    e.Graphics.FillRectangle(SystemBrushes.Highlight, textBounds);
+                    e.Graphics.DrawString(text, this.Font, SystemBrushes.HighlightText, textBounds);
                 }
             }
 
